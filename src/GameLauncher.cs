@@ -1,0 +1,7 @@
+using IceSkater;
+
+class Program {
+    static void Main(string[] args) {
+        using (var game = new GameControl()) game.Run();
+    }
+}
