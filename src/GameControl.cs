@@ -8,7 +8,6 @@ using MLEM.Extensions;
 using MLEM.Font;
 using IceSkater.GameMngr;
 using IceSkater.GameObjects;
-using MLEM.Input;
 using MLEM.Pathfinding;
 using MLEM.Textures;
 using MLEM.Ui;
@@ -19,7 +18,6 @@ using Microsoft.Xna.Framework.Graphics;
 using MonoGame.Extended;
 using MonoGame.Extended.Collisions;
 using MonoGame.Extended.Tweening;
-using MonoGame.Extended.ViewportAdapters;
 using SpriteBatch = Microsoft.Xna.Framework.Graphics.SpriteBatch;
 using Keyboard = Microsoft.Xna.Framework.Input.Keyboard;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
@@ -437,6 +435,7 @@ namespace IceSkater {
         private void Stop()
         {
             gameMngr.inGame = false;
+            gameMngr._entities.ForEach(_collisionComponent.Remove);
             gameMngr._entities.Clear();
             init = true;
             endPosAI.X = 2;

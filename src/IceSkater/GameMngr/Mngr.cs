@@ -52,6 +52,7 @@ namespace IceSkater.GameMngr
                     maxTime = 2;
                     nextSpeed = 200;
 
+                    _entities.ForEach(gameControl._collisionComponent.Remove);
                     _entities.Clear();
 #if DEBUG
                     System.Diagnostics.Debug.Print(" ENTER ");
