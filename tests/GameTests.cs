@@ -23,14 +23,15 @@ public class GameTests : IDisposable {
     private bool _exiting;
 
     public GameTests() {
-        // xunit may run each test on another thread: the game's thread is the test's.
+        // As in the game, path-finding goes on on the thread pool, and the game's thread is the test's.
+        SynchronizationContext.SetSynchronizationContext(null);
         typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetField("_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Environment.CurrentManagedThreadId);
         _game = new GameControl();
         // Seeded, so that no round starts with an obstacle in the chief skater's reach.
-        Set(_game, "Random", new Random(1));
-        Set(Mngr, "Random", new Random(1));
+        Set(_game, "Random", new Random(5));
+        Set(Mngr, "Random", new Random(5));
         _game.Exiting += (sender, args) => _exiting = true;
-        _game.RunOneFrame();
+        Frames(1);
         _keys = (List<Keys>) typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
     }
 
@@ -57,9 +58,14 @@ public class GameTests : IDisposable {
     private double TotalTime => Get<double>(Mngr, "totalTime");
 
     private void Frames(int count) {
-        for (var i = 0; i < count; i++)
+        for (var i = 0; i < count; i++) {
+            _game.ResetElapsedTime(); // one Update a frame, however long the test took in between
             _game.RunOneFrame();
-        Thread.Sleep(100); // lets the path-finding that Draw starts come to its end
+        }
+        // lets the path-finding that Draw starts on the thread pool come to its end
+        for (var waited = 0; Get<List<Point>>(_game, "path") == null && waited < 2000; waited += 10)
+            Thread.Sleep(10);
+        Thread.Sleep(20);
     }
 
     private void Press(Keys key) {
@@ -119,14 +125,16 @@ public class GameTests : IDisposable {
         Press(Keys.Enter);
         var before = Entities.Select(entity => (Vector2) entity.Bounds.Position).ToList();
         Frames(10);
-        Assert.NotEqual(before, Entities.Select(entity => (Vector2) entity.Bounds.Position));
+        Assert.All(Entities.Zip(before), moved => Assert.NotEqual(moved.Second, moved.First.Bounds.Position));
 
         Park();
-        Entities[0].Bounds.Position = new Point2(400, 300);
-        Entities[2].Bounds.Position = new Point2(410, 300);
-        _game._collisionComponent.Update(new GameTime());
-        Assert.True(Entities[0].Bounds.Position.X < 400);
-        Assert.True(Entities[2].Bounds.Position.X > 410);
+        var pairs = new[] {(0, 2, 10), (1, 3, 10), (4, 5, 40)}; // two squares, two circles, a square and a circle
+        foreach (var (left, right, apart) in pairs) {
+            Entities[left].Bounds.Position = new Point2(400, 150 + 100 * left);
+            Entities[right].Bounds.Position = new Point2(400 + apart, 150 + 100 * left);
+        }
+        Frames(1);
+        Assert.All(pairs, pair => Assert.True(Entities[pair.Item2].Bounds.Position.X - Entities[pair.Item1].Bounds.Position.X > pair.Item3 + 10));
     }
 
     [Fact]
@@ -142,24 +150,37 @@ public class GameTests : IDisposable {
     }
 
     [Fact]
-    public void ChiefSkaterFindsAFreePathAndDriftsLeftAndBack() {
+    public void ChiefSkaterMovesByItselfAndDriftsLeftAndBack() {
         Press(Keys.Enter);
         Park();
+        Set(Mngr, "totalTime", 5.0);
         var start = Get<Vector2>(Chief, "position");
         Frames(30);
         Assert.NotEqual(start, Get<Vector2>(Chief, "position"));
-        _game.gamePause = true;
-        Frames(1);
-        var path = Get<List<Point>>(_game, "path");
-        var world = Get<bool[,]>(_game, "world");
-        Assert.All(path.Skip(1), cell => Assert.True(world[cell.X, cell.Y]));
-        Assert.All(path.Zip(path.Skip(1)), step => Assert.Equal(1, Math.Abs(step.First.X - step.Second.X) + Math.Abs(step.First.Y - step.Second.Y)));
         Assert.True(Get<int>(_game, "iColX") < 19);
 
-        _game.gamePause = false;
         Set(_game, "iColX", 4);
         Frames(40);
         Assert.True(Get<int>(_game, "iColX") > 4);
+    }
+
+    [Fact]
+    public void ThePathGoesAroundObstaclesFromCellToCell() {
+        var world = new bool[20, 20];
+        for (var x = 0; x < 20; x++)
+            for (var y = 0; y < 20; y++)
+                world[x, y] = x != 5 || y == 9;
+        Set(_game, "world", world);
+        Set(Chief, "position", new Vector2(2 * 38, 2 * 38));
+        Set(_game, "endPosAI", new Vector2(8, 2));
+        typeof(GameControl).GetMethod("InitPathFinding", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_game, null);
+        Frames(0);
+        var path = Get<List<Point>>(_game, "path");
+        Assert.Equal(new Point(2, 2), path[0]);
+        Assert.Equal(new Point(8, 2), path[^1]);
+        Assert.Contains(new Point(5, 9), path);
+        Assert.Equal(21, path.Count);
+        Assert.Equal(new Vector2(8 * 38, 2 * 38), Get<Vector2>(Chief, "position"));
     }
 
     [Fact]
@@ -240,7 +261,6 @@ public class GameTests : IDisposable {
     [Fact]
     public void StopEndsTheRound() {
         Press(Keys.Enter);
-        Frames(10);
         Click("Stop");
         Assert.False(Get<bool>(Mngr, "inGame"));
         Assert.Empty(Entities);
