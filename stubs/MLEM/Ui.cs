@@ -31,8 +31,10 @@ namespace MLEM.Ui {
 
         public void Add(string name, Element root) => _roots.Add(name, root);
 
+        // Each root is laid out alone in the game's viewport; a left click goes to the elements under the mouse.
         public void Update(GameTime gameTime) {
-            Arrange();
+            foreach (var root in _roots.Values)
+                root.Arrange(_game.GraphicsDevice.Viewport.Bounds, null, _style);
             var mouse = Mouse.GetState();
             if (mouse.LeftButton == ButtonState.Pressed && _lastMouse.LeftButton == ButtonState.Released)
                 foreach (var root in _roots.Values)
@@ -40,18 +42,12 @@ namespace MLEM.Ui {
             _lastMouse = mouse;
         }
 
+        // Draws the roots as the last Update laid them out.
         public void Draw(GameTime gameTime, SpriteBatch batch) {
-            Arrange();
             batch.Begin();
             foreach (var root in _roots.Values)
                 root.Draw(batch, _style);
             batch.End();
-        }
-
-        // Each root is laid out alone in the game's viewport.
-        private void Arrange() {
-            foreach (var root in _roots.Values)
-                root.Arrange(_game.GraphicsDevice.Viewport.Bounds, null, _style);
         }
     }
 }
