@@ -87,9 +87,10 @@ public static class ShapeExtensions {
 
     // Each edge is the blank texture stretched to the edge's length and turned along it.
     private static void DrawPolygon(SpriteBatch spriteBatch, Vector2[] corners, Color color, float thickness) {
+        var blank = spriteBatch.GetBlankTexture();
         for (var i = 0; i < corners.Length; i++) {
             var edge = corners[(i + 1) % corners.Length] - corners[i];
-            spriteBatch.Draw(spriteBatch.GetBlankTexture(), corners[i], null, color, MathF.Atan2(edge.Y, edge.X), Vector2.Zero, new Vector2(edge.Length(), thickness), SpriteEffects.None, 0);
+            spriteBatch.Draw(blank, corners[i], null, color, MathF.Atan2(edge.Y, edge.X), Vector2.Zero, new Vector2(edge.Length(), thickness), SpriteEffects.None, 0);
         }
     }
 }
