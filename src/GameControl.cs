@@ -41,6 +41,7 @@ namespace IceSkater {
         private ChiefSkater mySkater = new();
         private Mngr gameMngr = new();
         private readonly Tweener _tweener = new();
+        private readonly GameThreadContext _gameThread = new();
 
         public const int MapWidth = 880;
         public const int MapHeight = 800;
@@ -100,6 +101,7 @@ namespace IceSkater {
         }
 
         protected override void Initialize() {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(_gameThread);
             _graphics.PreferredBackBufferWidth = 900;
             _graphics.PreferredBackBufferHeight = MapHeight;
             _graphics.ApplyChanges();
@@ -174,6 +176,7 @@ namespace IceSkater {
             if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
                 Exit();
 
+            _gameThread.Run();
             _tweener.TweenTo(target: this, expression: a => a.Linear, toValue: new Vector2(mySkater.position.X, mySkater.position.Y), duration: 1f)
                 .RepeatForever().AutoReverse().Easing(EasingFunctions.BackOut);
 

@@ -23,8 +23,7 @@ public class GameTests : IDisposable {
     private bool _exiting;
 
     public GameTests() {
-        // As in the game, path-finding goes on on the thread pool, and the game's thread is the test's.
-        SynchronizationContext.SetSynchronizationContext(null);
+        // The game's thread is the test's.
         typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetField("_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Environment.CurrentManagedThreadId);
         _game = new GameControl();
         // Seeded, so that no round starts with an obstacle in the chief skater's reach.
@@ -62,10 +61,11 @@ public class GameTests : IDisposable {
             _game.ResetElapsedTime(); // one Update a frame, however long the test took in between
             _game.RunOneFrame();
         }
-        // lets the path-finding that Draw starts on the thread pool come to its end
-        for (var waited = 0; Get<List<Point>>(_game, "path") == null && waited < 2000; waited += 10)
+        // lets the path-finding that Draw starts on the thread pool come to its end, and runs the rest on the game's thread, as the next Update does
+        for (var waited = 0; Get<List<Point>>(_game, "path") == null && waited < 2000; waited += 10) {
             Thread.Sleep(10);
-        Thread.Sleep(20);
+            Get<GameThreadContext>(_game, "_gameThread").Run();
+        }
     }
 
     private void Press(Keys key) {
@@ -181,6 +181,18 @@ public class GameTests : IDisposable {
         Assert.Contains(new Point(5, 9), path);
         Assert.Equal(21, path.Count);
         Assert.Equal(new Vector2(8 * 38, 2 * 38), Get<Vector2>(Chief, "position"));
+
+        // In a round, with no way to the end place, a new one is found in reach, and the chief skater goes there.
+        Press(Keys.Enter);
+        Park();
+        Entities[0].Bounds.Position = new Point2(400, 400);
+        Set(_game, "world", new bool[20, 20]);
+        Set(Chief, "position", new Vector2(2 * 38, 2 * 38));
+        Set(_game, "endPosAI", new Vector2(8, 2));
+        typeof(GameControl).GetMethod("InitPathFinding", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_game, null);
+        Frames(0);
+        Assert.Equal(new Vector2(3, 3), Get<Vector2>(_game, "endPosAI"));
+        Assert.Equal(new Vector2(3 * 38, 3 * 38), Get<Vector2>(Chief, "position"));
     }
 
     [Fact]
