@@ -18,6 +18,7 @@ class Skater : IEntity {
         speed = newSpeed;
         var rand = new Random();
         position = new Vector2(-50, rand.Next(0, 721));
+        Bounds = new RectangleF(position.X, position.Y, radius, radius);
     }
 
     public void Draw(SpriteBatch spriteBatch) {
@@ -28,6 +29,7 @@ class Skater : IEntity {
         var elapsed = (float) gameTime.ElapsedGameTime.TotalSeconds;
 
         position.X += speed * elapsed;
+        Bounds.Position = new Point2(position.X, position.Y);
     }
 
     public IShapeF Bounds { get; }
