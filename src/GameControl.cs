@@ -23,7 +23,7 @@ using Keyboard = Microsoft.Xna.Framework.Input.Keyboard;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 using Texture2D = Microsoft.Xna.Framework.Graphics.Texture2D;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
-using Points = Microsoft.Xna.Framework.Point;
+using Point = Microsoft.Xna.Framework.Point;
 using Color = Microsoft.Xna.Framework.Color;
 using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
 using GameTime = Microsoft.Xna.Framework.GameTime;
@@ -77,7 +77,7 @@ namespace IceSkater {
         private bool init;
 
         private AStar2 pathfinder;
-        private List<Points> path;
+        private List<Point> path;
         private int scale = 38;
         private int i;
         private int veloAngle;
@@ -290,8 +290,8 @@ namespace IceSkater {
 
             }, false);
 
-            Stack<Points> foundPath = await Task.Run(() => pathfinder.FindPath(new Points((int) mySkater.position.X / scale, (int) mySkater.position.Y / scale),
-                new Points((int) endPosAI.X, (int) endPosAI.Y)));
+            Stack<Point> foundPath = await Task.Run(() => pathfinder.FindPath(new Point((int) mySkater.position.X / scale, (int) mySkater.position.Y / scale),
+                new Point((int) endPosAI.X, (int) endPosAI.Y)));
 
             path = foundPath != null ? foundPath.ToList() : null;
 
