@@ -180,7 +180,7 @@ namespace IceSkater {
             _tweener.TweenTo(target: this, expression: a => a.Linear, toValue: new Vector2(mySkater.position.X, mySkater.position.Y), duration: 1f)
                 .RepeatForever().AutoReverse().Easing(EasingFunctions.BackOut);
 
-            float dt = (float) gameTime.GetElapsedSeconds();
+            float dt = gameTime.GetElapsedSeconds();
             _tweener.Update(dt);
 
             // Update the actual game
@@ -274,7 +274,7 @@ namespace IceSkater {
             _spriteBatch.End();
 
             txtTime.Text = "Time: " + Math.Floor(gameMngr.totalTime).ToString();
-            txtObst.Text = "Skaters: " + gameMngr._entities.Count.ToString().ToString();
+            txtObst.Text = "Skaters: " + gameMngr._entities.Count.ToString();
             UiSystem.Draw(gameTime, _spriteBatch);
             base.Draw(gameTime);
         }
