@@ -94,10 +94,6 @@ namespace IceSkater {
             IsMouseVisible = true;
 
             _collisionComponent = new CollisionComponent(new RectangleF(0, 0, MapWidth, MapHeight));
-            
-            Content.RootDirectory = "Content";
-            IsMouseVisible = true;
-            
         }
 
         protected override void Initialize() {
